@@ -1,0 +1,18 @@
+using AppKit;
+using System.Net.Sockets;
+
+using Commons.Music.Midi;
+
+
+namespace UDPServerMac
+{
+	static class MainClass
+	{
+		static void Main (string[] args)
+		{			
+			// Init must run before Main so AppKit is set up before the event loop starts.
+			NSApplication.Init ();
+			NSApplication.Main (args);
+		}
+	}
+}
