@@ -67,13 +67,13 @@ namespace UDPServerMac
 			// MIDI events arrive off the UI thread, so handling is posted to the captured context.
 			context.Post (dummy => {
 
-				byte note = ev.Data[1];
-				byte velocity = ev.Data[2];
-
 				// Exact match, so only channel-1 note messages pass; other channels change the low
 				// nibble.
 				if ( (ev.Data[0] != NOTE_ON) && (ev.Data[0] != NOTE_OFF) )
 					return;
+
+				byte note = ev.Data[1];
+				byte velocity = ev.Data[2];
 
 				if ( velocity > 0 )
 					colorPanel.Color = NSColor.Green;
@@ -117,7 +117,7 @@ namespace UDPServerMac
 			catch(Exception) {
 			}
 			finally  {
-				socket.Close ();
+				socket?.Close ();
 				runningStateColorPanel.Color = NSColor.Blue;
 				colorPanel.Color = NSColor.Blue;
 			}

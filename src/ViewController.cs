@@ -37,7 +37,11 @@ namespace UDPServerMac
 		private void onClickStart (NSObject sender)
 		{			
 			// IPAddress.Parse throws on text that is not an IP address.
-			server.Start(ipTextField.StringValue);
+			try {
+				server.Start(ipTextField.StringValue);
+			}
+			catch(Exception) {
+			}
 		}
 
 

@@ -78,10 +78,10 @@ namespace Commons.Music.Midi
 		{
 			using (stream)
 				while (!closed) {
-					var data = new byte [3];
 					int status = Next (stream);
-					data [0] = (byte) status;
 					int length = status >= 0xF0 ? 0 : status >= 0xC0 && status < 0xE0 ? 1 : 2;
+					var data = new byte [length + 1];
+					data [0] = (byte) status;
 					for (int i = 1; i <= length; i++)
 						data [i] = (byte) Next (stream);
 					if (!closed)

@@ -26,7 +26,8 @@ public class ProgramTests
 			}
 			void Type (string line) => app.StandardInput.WriteLine (line);
 
-			Expect ("ipTextField: 127.0.0.1");
+			Type ("click buttonStop");
+			Expect ("ipTextField: 127.0.0.1", "colorOnOff: Blue", "colorMidi: Blue");
 			Type ("click buttonStart");
 			Expect ("colorMidi: Red", "colorOnOff: Green");
 			Type ("click buttonStop");
@@ -36,8 +37,9 @@ public class ProgramTests
 			File.WriteAllBytes (device, []);
 			Type ("type ipTextField 127.0.0.2");
 			Type ("click buttonStart");
+			Type ("click buttonStart");
 			Expect ("ipTextField: 127.0.0.2", "colorOnOff: Green");
-			File.AppendAllBytes (device, [0x90, 0x3C, 0x64, 0x91, 0x3E, 0x64, 0x90, 0x3C, 0x00, 0xC0, 0x05, 0x80, 0x40, 0x40]);
+			File.AppendAllBytes (device, [0x90, 0x3C, 0x64, 0x91, 0x3E, 0x64, 0xFE, 0x90, 0x3C, 0x00, 0xC0, 0x05, 0x80, 0x40, 0x40]);
 			Expect ("colorMidi: Green", "colorMidi: DarkGray", "colorMidi: Green");
 			foreach (var packet in new byte [][] { [0x90, 0x3C, 0x64], [0x80, 0x3C, 0x00], [0x80, 0x40, 0x00] }) {
 				var from = new IPEndPoint (IPAddress.Any, 0);
