@@ -1,8 +1,4 @@
 using AppKit;
-using System.Net.Sockets;
-
-using Commons.Music.Midi;
-
 
 namespace UDPServerMac
 {
