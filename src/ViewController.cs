@@ -86,7 +86,7 @@ namespace UDPServerMac
 			// Created here, not in the constructor, because outlets are connected only once the
 			// view has loaded.
 			server = new MidiServer(colorOnOff,colorMidi);
-			ipTextField.StringValue = "127.0.0.1";
+			ipTextField.StringValue = MidiServer.DST_IP;
 		}
 
 		public override NSObject RepresentedObject {
