@@ -25,7 +25,7 @@ namespace UDPServerMac
 		private SynchronizationContext context;
 
 		private NSColorWell runningStateColorPanel;
-		private NSColorWell colorPanel;
+		private NSColorWell midiColorPanel;
 
 		/// <summary>
 		/// Local bind port, separate from the destination port 4283.
@@ -35,7 +35,7 @@ namespace UDPServerMac
 		public MidiServer(NSColorWell runningStateColorPanel,NSColorWell midiColorPanel)
 		{
 			this.runningStateColorPanel = runningStateColorPanel;
-			colorPanel = midiColorPanel;
+			this.midiColorPanel = midiColorPanel;
 		}
 
 		public void Start(string targetIP) {
@@ -55,7 +55,7 @@ namespace UDPServerMac
 
 			}
 			catch(Exception) {
-				colorPanel.Color = NSColor.Red;
+				midiColorPanel.Color = NSColor.Red;
 			}
 			// Set even when opening fails; the red MIDI well shows that failure.
 			runningStateColorPanel.Color = NSColor.Green;
@@ -76,9 +76,9 @@ namespace UDPServerMac
 				byte velocity = ev.Data[2];
 
 				if ( velocity > 0 )
-					colorPanel.Color = NSColor.Green;
+					midiColorPanel.Color = NSColor.Green;
 				else
-					colorPanel.Color = NSColor.DarkGray;
+					midiColorPanel.Color = NSColor.DarkGray;
 
 				switch(ev.Data[0]) {
 
@@ -119,7 +119,7 @@ namespace UDPServerMac
 			finally  {
 				socket?.Close ();
 				runningStateColorPanel.Color = NSColor.Blue;
-				colorPanel.Color = NSColor.Blue;
+				midiColorPanel.Color = NSColor.Blue;
 			}
 		}
 
